@@ -1,4 +1,5 @@
 using SAE.J2534;
+using Message = SAE.J2534.Message;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
