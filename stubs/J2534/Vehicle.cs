@@ -69,13 +69,10 @@ namespace SAE.J2534
             return settings.TryGetValue(key, out value) ? value : null;
         }
 
-        // a number, decimal or hexadecimal with 0x
         private int? Number(string key)
         {
             string value = Text(key);
-            if(value == null)
-                return null;
-            return value.StartsWith("0x") ? Convert.ToInt32(value.Substring(2), 16) : Int32.Parse(value);
+            return value == null ? (int?)null : Int32.Parse(value);
         }
 
         internal int BatteryMillivolts
