@@ -58,10 +58,15 @@ namespace DIMTool.Tests
             window.Show();
         }
 
-        // Connects and waits until the odometer has been read.
         private void Connect(string vehicle, string name = "Stand-in")
         {
             Open(vehicle, name);
+            ClickConnect();
+        }
+
+        // Clicks Connect and waits until the odometer has been read.
+        private void ClickConnect()
+        {
             Click("btnConnect");
             WaitFor(() => Status == f_.MN_() && Text("lblMotorHoursValue") != f_.dD_ + f_.FC_());
         }
@@ -215,8 +220,7 @@ namespace DIMTool.Tests
             Assert.False(Enabled("btnResetService") || Enabled("btnSetClock") || Enabled("btnTestDIM"));
 
             // closing the window disconnects too
-            Click("btnConnect");
-            WaitFor(() => Status == f_.MN_() && Text("lblMotorHoursValue") != f_.dD_ + f_.FC_());
+            ClickConnect();
             channel = Field<Channel>("highSpeedChannel");
             window.Close();
             Assert.Throws<ObjectDisposedException>(() => channel.MeasureBatteryVoltage());
