@@ -492,6 +492,10 @@ namespace DIMTool
             catch(Exception ex)
             {
                 status = f_.u_(ex.Message);
+                // A failure before the connected flag is set offers no disconnect, so what was
+                // opened is closed here.
+                if(!isConnected && device != null)
+                    Disconnect();
             }
 
             this.Invoke((MethodInvoker)delegate ()
@@ -892,7 +896,7 @@ namespace DIMTool
         private void btnResetService_Click(object sender, EventArgs e)
         {
             if(MessageBox.Show(f_.r_(), f_.R_(),
-                             MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
+                             MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
             {
                 return;
             }
@@ -1053,6 +1057,8 @@ namespace DIMTool
                     if(responseReceived)
                         break;
                 }
+                if(!responseReceived)
+                    throw new Exception(f_.d_());
             }
             catch(Exception ex)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the J2534 pass-thru library: the registry of interfaces, the interface and its
 // device. The registry is the file that the environment variable J2534_DEVICES names, one
-// "name = vehicle file" line an interface; each interface reaches the vehicle of its file.
+// "name = vehicle file" line an interface; each interface reaches the vehicle of its file. An
+// interface's device opens once until it is closed, and offers the protocols its file names.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -93,6 +94,12 @@ namespace SAE.J2534
 
         internal Device(Vehicle vehicle)
         {
+            lock(vehicle)
+            {
+                if(vehicle.DeviceOpen)
+                    throw new InvalidOperationException(ErrorCode.ERR_DEVICE_IN_USE.ToString());
+                vehicle.DeviceOpen = true;
+            }
             this.vehicle = vehicle;
         }
 
@@ -102,6 +109,8 @@ namespace SAE.J2534
             {
                 if(disposed)
                     throw new ObjectDisposedException(nameof(Device));
+                if(!vehicle.Offers(protocol))
+                    throw new InvalidOperationException(ErrorCode.ERR_INVALID_PROTOCOL_ID.ToString());
                 var channel = new Channel(vehicle, protocol, baud);
                 channels.Add(channel);
                 return channel;
@@ -112,6 +121,9 @@ namespace SAE.J2534
         {
             lock(channels)
             {
+                if(!disposed)
+                    lock(vehicle)
+                        vehicle.DeviceOpen = false;
                 disposed = true;
                 foreach(var channel in channels)
                     channel.Dispose();

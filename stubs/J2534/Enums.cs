@@ -41,7 +41,9 @@ namespace SAE.J2534
     public enum ErrorCode
     {
         NONE = 0x00,
-        ERR_INVALID_MSG_ID = 0x0F,
+        ERR_INVALID_PROTOCOL_ID = 0x03,
+        ERR_INVALID_MSG_ID = 0x0D,
+        ERR_DEVICE_IN_USE = 0x0E,
         ERR_BUFFER_EMPTY = 0x10,
     }
 }

@@ -3,7 +3,8 @@
 // 0x728) on the bus its file names, and a clock set by raw frames 0x325 on the low-speed bus.
 // Its file holds "key = value" lines: dim_bus (high, low or none), vin, mileage and
 // service_distance (km), engine_hours, battery_mv, id_block_35 and id_block_e5 (the ID block's
-// bytes at 0x35 and 0xE5). A module whose value is missing does not answer that request.
+// bytes at 0x35 and 0xE5), and protocols, those that the interface offers (all when missing). A
+// module whose value is missing does not answer that request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +25,9 @@ namespace SAE.J2534
         private bool extendedSession;
         private bool serviceResetRun;
         private int lastRawCanId;
+
+        // whether an interface's device is open on this vehicle
+        internal bool DeviceOpen { get; set; }
 
         private Vehicle(Dictionary<string, string> settings)
         {
@@ -78,6 +82,12 @@ namespace SAE.J2534
         internal int BatteryMillivolts
         {
             get { return Number("battery_mv") ?? 0; }
+        }
+
+        internal bool Offers(Protocol protocol)
+        {
+            string offered = Text("protocols");
+            return offered == null || offered.Split(',').Select(name => name.Trim()).Contains(protocol.ToString());
         }
 
         private Baud? DimBus

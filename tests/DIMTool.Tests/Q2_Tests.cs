@@ -205,6 +205,20 @@ namespace DIMTool.Tests
         }
 
         [Fact]
+        public void Connect_ThatFailsOnTheHighSpeedChannel_ClosesTheDevice_ForTheNextTry()
+        {
+            Open(HighSpeedVehicle + "protocols = CAN, CAN_PS\n");
+            var status = Find<StatusStrip>("statusBar").Items["lblStatus"];
+            for(int attempt = 0; attempt < 2; attempt++)
+            {
+                status.Text = "";
+                Click("btnConnect");
+                WaitFor(() => status.Text.StartsWith(f_.u_("")));
+                Assert.Equal(f_.u_(ErrorCode.ERR_INVALID_PROTOCOL_ID.ToString()), status.Text);
+            }
+        }
+
+        [Fact]
         public void Disconnect_ClosesTheDevice_AndResetsTheDisplay()
         {
             Connect(HighSpeedVehicle);
@@ -261,10 +275,14 @@ namespace DIMTool.Tests
         public void ResetSri_AfterConfirmation_ResetsTheServiceDistance()
         {
             Connect(HighSpeedVehicle);
-            Answer(DialogResult.No);
-            Click("btnResetService");
-            Pump(500);
-            Assert.Equal(new[] { f_.R_() }, dialogCaptions);
+            // Escape closes the box under Mono with Cancel
+            foreach(var answer in new[] { DialogResult.No, DialogResult.Cancel })
+            {
+                Answer(answer);
+                Click("btnResetService");
+                Pump(500);
+            }
+            Assert.Equal(new[] { f_.R_(), f_.R_() }, dialogCaptions);
             Assert.False(VehicleSaid("service reminder reset"));
 
             Answer(DialogResult.Yes);
