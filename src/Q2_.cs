@@ -8,7 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
-using static DIMTool.IX_;
+using static DIMTool.ServiceIntervals;
 
 namespace DIMTool
 {
@@ -19,7 +19,7 @@ namespace DIMTool
         private const ConnectFlag ClockConnectFlags = (ConnectFlag)0x30000800;
 
         private int testerPresentMsgId = -1;
-        private JA_ distanceUnit = JA_.C0_;
+        private DistanceUnit distanceUnit = DistanceUnit.Kilometers;
 
         // time of the last successful voltage reading, used to detect a lost connection
 
@@ -117,8 +117,8 @@ namespace DIMTool
 
         private int ConvertDistance(int distance)
         {
-            if(distanceUnit == JA_.G_)
-                distance = (int)(distance / AI_); // Convert kilometers to miles if necessary
+            if(distanceUnit == DistanceUnit.Miles)
+                distance = (int)(distance / KilometersPerMile); // Convert kilometers to miles if necessary
             return distance;
         }
 
@@ -129,7 +129,7 @@ namespace DIMTool
 
         private String FormatDistance(int distance)
         {
-            string units = (distanceUnit == JA_.G_ ? f_.cV_() : f_.i_());
+            string units = (distanceUnit == DistanceUnit.Miles ? f_.cV_() : f_.i_());
             return FormatDistanceValue(distance) + ' ' + units; // Convert kilometers to miles if necessary
         }
 
@@ -462,27 +462,27 @@ namespace DIMTool
 
                 if(data.Count != 0)
                 {
-                    // Offset 0x35 of the 254-byte block holds a code that is looked up in D6_. An
+                    // Offset 0x35 of the 254-byte block holds a code that is looked up in ByCode. An
                     // unknown code keeps the previous interval and unit.
                     int intervalCode = data[0x35];
-                    if(IX_.D6_.ContainsKey(intervalCode))
+                    if(ServiceIntervals.ByCode.ContainsKey(intervalCode))
                     {
-                        IX_.Q2_ interval = IX_.D6_[intervalCode];
-                        serviceInterval = interval.h9_;
-                        distanceUnit = interval.vP_;
+                        ServiceIntervals.ServiceInterval interval = ServiceIntervals.ByCode[intervalCode];
+                        serviceInterval = interval.Distance;
+                        distanceUnit = interval.Unit;
                     }
-                    // A non-zero code at offset 0xE5 found in yYb_ overrides the one from 0x35.
+                    // A non-zero code at offset 0xE5 found in ByOverrideCode overrides the one from 0x35.
                     intervalCode = data[0xE5];
-                    if(intervalCode > 0 && IX_.yYb_.ContainsKey(intervalCode))
+                    if(intervalCode > 0 && ServiceIntervals.ByOverrideCode.ContainsKey(intervalCode))
                     {
-                        IX_.Q2_ interval = IX_.yYb_[intervalCode];
-                        serviceInterval = interval.h9_;
-                        distanceUnit = interval.vP_;
+                        ServiceIntervals.ServiceInterval interval = ServiceIntervals.ByOverrideCode[intervalCode];
+                        serviceInterval = interval.Distance;
+                        distanceUnit = interval.Unit;
                     }
                 }
                 this.Invoke((MethodInvoker)delegate ()
                 {
-                    String unit = serviceInterval.ToString() + ' ' + (distanceUnit == JA_.G_ ? f_.cV_() : f_.i_());
+                    String unit = serviceInterval.ToString() + ' ' + (distanceUnit == DistanceUnit.Miles ? f_.cV_() : f_.i_());
                     lblServiceIntervalValue.Text = unit;
                     // The interval becomes the progress bar Maximum, so ReadOdometer's percent is
                     // relative to it.
