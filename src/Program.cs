@@ -8,7 +8,7 @@ namespace DIMTool
         [STAThread]
         static void Main()
         {
-            Application.Run(new Q2_());
+            Application.Run(new MainForm());
         }
     }
 }

@@ -12,7 +12,7 @@ using static DIMTool.ServiceIntervals;
 
 namespace DIMTool
 {
-    public class Q2_ : Form
+    public class MainForm : Form
     {
         // J2534-2 connect flags used for the second CAN channel
         private const ConnectFlag LowSpeedConnectFlags = (ConnectFlag)0x20000000;
@@ -83,7 +83,7 @@ namespace DIMTool
             TxFlags = TxFlag.ISO15765_FRAME_PAD
         };
 
-        public Q2_()
+        public MainForm()
         {
             InitializeComponent();
 
@@ -1097,7 +1097,7 @@ namespace DIMTool
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Q2_));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
             this.btnConnect = new System.Windows.Forms.Button();
             this.cbDeviceList = new System.Windows.Forms.ComboBox();
             this.lblDevice = new System.Windows.Forms.Label();
@@ -1367,7 +1367,7 @@ namespace DIMTool
             this.labelAuthor.Text = "© 2023, jdoe";
             this.labelAuthor.DoubleClick += new System.EventHandler(this.labelAuthor_DoubleClick);
             // 
-            // Q2_
+            // MainForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -1393,7 +1393,7 @@ namespace DIMTool
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
-            this.Name = "Q2_";
+            this.Name = "MainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "DIMTool";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form_FormClosing);

@@ -21,7 +21,7 @@ namespace DIMTool.Tests
     /// Drives the main window through its controls, with the J2534 stand-in on a vehicle file that
     /// each test writes. What the vehicle does, it prints on standard output.
     /// </summary>
-    public class Q2_Tests : IDisposable
+    public class MainFormTests : IDisposable
     {
         private const string HighSpeedVehicle = "dim_bus = high\nvin = YV1MW38A0K1234567\nmileage = 123456\nservice_distance = 8000\nengine_hours = 2469\nbattery_mv = 12450\nid_block_35 = 2\n";
         private const string LowSpeedVehicle = "dim_bus = low\nvin = YV1SW61R4J2654321\nmileage = 200000\nservice_distance = 12000\nengine_hours = 3800\nbattery_mv = 13100\nid_block_35 = 1\nid_block_e5 = 2\n";
@@ -31,9 +31,9 @@ namespace DIMTool.Tests
         private readonly StringWriter vehicleOutput = new StringWriter();
         private readonly TextWriter consoleOut = Console.Out;
         private readonly List<string> dialogCaptions = new List<string>();
-        private Q2_ window;
+        private MainForm window;
 
-        public Q2_Tests()
+        public MainFormTests()
         {
             Directory.CreateDirectory(folder);
             Console.SetOut(TextWriter.Synchronized(vehicleOutput));
@@ -54,7 +54,7 @@ namespace DIMTool.Tests
             File.WriteAllLines(registry, (interfaces.Length > 0 ? interfaces : new[] { "Stand-in" }).Select(name => name + " = vehicle.txt"));
             Environment.SetEnvironmentVariable("J2534_DEVICES", registry);
             window?.Close();
-            window = new Q2_();
+            window = new MainForm();
             window.Show();
         }
 
@@ -78,7 +78,7 @@ namespace DIMTool.Tests
 
         private T Field<T>(string name)
         {
-            return (T)typeof(Q2_).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+            return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
         }
 
         private string Text(string name)
