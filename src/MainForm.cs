@@ -124,13 +124,13 @@ namespace DIMTool
 
         private string FormatDistanceValue(int distance)
         {
-            return ConvertDistance(distance).ToString(); // Convert kilometers to miles if necessary
+            return ConvertDistance(distance).ToString();
         }
 
         private String FormatDistance(int distance)
         {
             string units = (distanceUnit == DistanceUnit.Miles ? f_.cV_() : f_.i_());
-            return FormatDistanceValue(distance) + ' ' + units; // Convert kilometers to miles if necessary
+            return FormatDistanceValue(distance) + ' ' + units;
         }
 
         /// <summary>
@@ -174,9 +174,9 @@ namespace DIMTool
                             // For example, 01 86 A0 gives 100000.
                             if(msg.Data.Length >= 10 && msg.Data[4] == 0x62 && msg.Data[5] == 0xDD && msg.Data[6] == 0x01)
                             {
-                                totalDistance = (int)msg.Data[7] << 16;
-                                totalDistance += (int)msg.Data[8] << 8;
-                                totalDistance += (int)msg.Data[9];
+                                totalDistance = msg.Data[7] << 16;
+                                totalDistance += msg.Data[8] << 8;
+                                totalDistance += msg.Data[9];
                                 // This break only leaves the 3 s wait. The outer retry stops when
                                 // the check below sees a non-zero distance.
                                 break;
@@ -208,12 +208,12 @@ namespace DIMTool
                             if(msg.Data.Length >= 9 && msg.Data[4] == 0x62 && msg.Data[5] == 0x63 && msg.Data[6] == 0x0E)
                             {
                                 responseReceived = true;
-                                serviceDistance = (int)msg.Data[7] << 8;
-                                serviceDistance += (int)msg.Data[8];
+                                serviceDistance = msg.Data[7] << 8;
+                                serviceDistance += msg.Data[8];
                                 if(msg.Data.Length >= 13)
                                 {
-                                    engineHours = (int)msg.Data[11] << 8;
-                                    engineHours += (int)msg.Data[12];
+                                    engineHours = msg.Data[11] << 8;
+                                    engineHours += msg.Data[12];
                                 }
                                 break;
                             }
@@ -234,7 +234,7 @@ namespace DIMTool
                 // The total is shown only when read, so a failed read keeps the previous text.
                 if(totalDistance != 0)
                     lblTotalDistanceValue.Text = FormatDistance(totalDistance);
-                lblLastServiceValue.Text = FormatDistance((serviceDistance));
+                lblLastServiceValue.Text = FormatDistance(serviceDistance);
                 int val = ConvertDistance(serviceDistance);
                 // The bar is capped at its Maximum, which is the service interval, so an overdue
                 // distance shows as a full bar instead of throwing.
@@ -482,8 +482,7 @@ namespace DIMTool
                 }
                 this.Invoke((MethodInvoker)delegate ()
                 {
-                    String unit = serviceInterval.ToString() + ' ' + (distanceUnit == DistanceUnit.Miles ? f_.cV_() : f_.i_());
-                    lblServiceIntervalValue.Text = unit;
+                    lblServiceIntervalValue.Text = serviceInterval.ToString() + ' ' + (distanceUnit == DistanceUnit.Miles ? f_.cV_() : f_.i_());
                     // The interval becomes the progress bar Maximum, so ReadOdometer's percent is
                     // relative to it.
                     pbService.Maximum = serviceInterval;
@@ -593,7 +592,6 @@ namespace DIMTool
             {
                 new Action(Disconnect).BeginInvoke(null, null);
             }
-            return;
         }
 
         private void Form_Load(object sender, EventArgs e)
@@ -693,12 +691,12 @@ namespace DIMTool
                 if(usePinSwitch) lowSpeedChannel.SetConfig(Parameter.J1962_PINS, 0x030B);
                 lowSpeedChannel.SetConfig(Parameter.LOOP_BACK, 0);
 
-                int hh = (DateTime.Now).Hour;
-                int mi = (DateTime.Now).Minute;
-                int dd = (DateTime.Now).Day;
-                int mm = (DateTime.Now).Month;
+                int hh = DateTime.Now.Hour;
+                int mi = DateTime.Now.Minute;
+                int dd = DateTime.Now.Day;
+                int mm = DateTime.Now.Month;
                 // The year is sent in one byte as years since 2000, for example 2024 → 24.
-                int yy = (DateTime.Now).Year - 2000;
+                int yy = DateTime.Now.Year - 2000;
 
                 byte[] msg0 = new byte[] { 0, 0, 0x02, 0x01, 0x00, 0x01, 0x34, (byte)mi, (byte)hh, 0, 0, 0 };
                 byte[] msg1 = new byte[] { 0, 0, 0x03, 0x25, 0x00, 0x01, 0x00, (byte)mi, (byte)hh, (byte)dd, (byte)mm, (byte)yy };
@@ -738,7 +736,6 @@ namespace DIMTool
         private void btnSetClock_Click(object sender, EventArgs e)
         {
             new Action(SetClock).BeginInvoke(null, null);
-            return;
         }
 
         // Service reminder reset
@@ -890,7 +887,6 @@ namespace DIMTool
             {
                 RestoreControls(status);
             });
-            return;
         }
 
         private void btnResetService_Click(object sender, EventArgs e)
@@ -981,7 +977,6 @@ namespace DIMTool
         private void btnTestDIM_Click(object sender, EventArgs e)
         {
             new Action(TestDim).BeginInvoke(null, null);
-            return;
         }
 
         private void TestDim()
@@ -1077,7 +1072,6 @@ namespace DIMTool
             {
                 RestoreControls(status);
             });
-            return;
         }
 
         private void labelAuthor_DoubleClick(object sender, EventArgs e)
